@@ -373,6 +373,7 @@ namespace Bramero.MobileSMS
                 {
                     t.Enabled = false;
                     t = null;
+                    if (mi != null) mi.Dispose();
                     mi = null;
                     SetReadOnlyControl(false);
                 }
@@ -701,12 +702,12 @@ namespace Bramero.MobileSMS
         /// </summary>
         public void Read()
         {
-            string codebase = System.Reflection.Assembly.GetCallingAssembly().GetName().CodeBase;
+            string codebase = new Uri(System.Reflection.Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath;
             System.IO.FileInfo f = new System.IO.FileInfo(codebase);
             string filename = System.IO.Path.GetFileNameWithoutExtension(codebase);
-            // For a code base such as \Program Files\App\App.exe the file is \Program
-            // Files\App\App.exe.config.
-            appconfigfile = System.IO.Path.Combine(f.DirectoryName.ToString(), filename + ".exe.config");
+            // For a code base such as file:///opt/App/App.exe the file is /opt/App/App.settings, a
+            // name that the .NET configuration system does not read.
+            appconfigfile = System.IO.Path.Combine(f.DirectoryName.ToString(), filename + ".settings");
             using (System.IO.StreamReader sr = System.IO.File.OpenText(appconfigfile))
             {
                 string line;
