@@ -584,7 +584,7 @@ namespace Bramero.MobileSMS
             t.Enabled = true;
         }
         /// <summary>
-        /// Odczytywanie ustawień z app.config
+        /// Odczytywanie ustawień z pliku ustawień
         /// </summary>
         private void ConfigRead()
         {
@@ -603,7 +603,7 @@ namespace Bramero.MobileSMS
             txtPass.Text = conf.AppSettings[txtPass.Name];
         }
         /// <summary>
-        /// Zapisywanie ustawień do app.config
+        /// Zapisywanie ustawień do pliku ustawień
         /// </summary>
         private void ConfigSave()
         {

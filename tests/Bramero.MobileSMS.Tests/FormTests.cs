@@ -232,7 +232,8 @@ namespace Bramero.MobileSMS.Tests
             Assert.Equal("Sended", (string)ok.Element("F_Status"));
             Assert.True((DateTime)ok.Element("F_SendDate") > DateTime.Now.AddMinutes(-1));
             Assert.Contains("+48600100200\tWitaj", Outbox());
-            Assert.True((int)bad.Element("F_ErrorCount") >= 1);
+            // Rounds run inside Until's pumping, so this is the round that set "Error".
+            Assert.Equal(1, (int)bad.Element("F_ErrorCount"));
             Assert.Contains("nieznany", (string)bad.Element("F_ErrorMessage"));
             Assert.NotEqual("Error", (string)bad.Element("F_Status"));
         }
