@@ -580,8 +580,9 @@ namespace Bramero.MobileSMS
                 Status("Uruchomiony");
             }
             catch (Exception) { }
-            // Re-enabled after the try, so one failed round does not stop later polling.
-            t.Enabled = true;
+            // Re-enabled after the try, so one failed round does not stop later polling. Stop, taken
+            // by DoEvents in Status during the round, leaves no timer to re-enable.
+            if (t != null) t.Enabled = true;
         }
         /// <summary>
         /// Odczytywanie ustawień z pliku ustawień

@@ -236,6 +236,17 @@ namespace Bramero.MobileSMS.Tests
             Assert.Equal(1, (int)bad.Element("F_ErrorCount"));
             Assert.Contains("nieznany", (string)bad.Element("F_ErrorMessage"));
             Assert.NotEqual("Error", (string)bad.Element("F_Status"));
+
+            // Stop pressed during a round is taken by the DoEvents in Status: the round ends cleanly, and no other follows.
+            Label status = Find<Label>("lblStatus");
+            status.TextChanged += (s, e) =>
+            {
+                if (status.Text == "Wysyłanie ...") form.BeginInvoke((Action)(() => Menu("Stop")));
+            };
+            Assert.True(Until(() => form.Menu.MenuItems[0].Text == "Start"));
+            Until(() => false, 1500);
+            string log = Find<TextBox>("txtLog").Text;
+            Assert.DoesNotContain("Wysyłanie", log.Substring(0, log.IndexOf("Zatrzymany")));
         }
 
         [Fact]
