@@ -23,7 +23,7 @@ namespace Bramero.MobileSMS
             Closing += new CancelEventHandler(frmMain_Closing);
             Closed += new EventHandler(frmMain_Closed);
             stBatery = new SystemState(SystemProperty.PowerBatteryStrength);
-            stBatery.Changed += new ChangeEventHandler(st_Changed);
+            stBatery.Changed += new ChangeEventHandler(stBatery_Changed);
             stCall = new SystemState(SystemProperty.PhoneIncomingCall);
             stCall.Changed += new ChangeEventHandler(stCall_Changed);
             try
@@ -419,7 +419,7 @@ namespace Bramero.MobileSMS
                 }
             }
         }
-        private void st_Changed(object sender, ChangeEventArgs args)
+        private void stBatery_Changed(object sender, ChangeEventArgs args)
         {
             // Fires on every change of battery strength, so one text is sent for each change while
             // the level stays Low or VeryLow.
