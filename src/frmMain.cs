@@ -592,10 +592,10 @@ namespace Bramero.MobileSMS
             conf.Read();
             // The dictionary indexer throws for a missing key, so every key written by ConfigSave
             // must be in the file. Only "1" means checked.
-            chkRecive.Checked = (conf.AppSettings[chkRecive.Name] == "1" ? true : false);
-            chkReminsIncomingCall.Checked = (conf.AppSettings[chkReminsIncomingCall.Name] == "1" ? true : false);
-            chkReminWhenClosing.Checked = (conf.AppSettings[chkReminWhenClosing.Name] == "1" ? true : false);
-            chkSend.Checked = (conf.AppSettings[chkSend.Name] == "1" ? true : false);
+            chkRecive.Checked = conf.AppSettings[chkRecive.Name] == "1";
+            chkReminsIncomingCall.Checked = conf.AppSettings[chkReminsIncomingCall.Name] == "1";
+            chkReminWhenClosing.Checked = conf.AppSettings[chkReminWhenClosing.Name] == "1";
+            chkSend.Checked = conf.AppSettings[chkSend.Name] == "1";
             txtDataUrl.Text = conf.AppSettings[txtDataUrl.Name];
             txtProfile.Text = conf.AppSettings[txtProfile.Name];
             txtAdminNo.Text = conf.AppSettings[txtAdminNo.Name];
@@ -708,7 +708,7 @@ namespace Bramero.MobileSMS
             string filename = System.IO.Path.GetFileNameWithoutExtension(codebase);
             // For a code base such as file:///opt/App/App.exe the file is /opt/App/App.settings, a
             // name that the .NET configuration system does not read.
-            appconfigfile = System.IO.Path.Combine(f.DirectoryName.ToString(), filename + ".settings");
+            appconfigfile = System.IO.Path.Combine(f.DirectoryName, filename + ".settings");
             using (System.IO.StreamReader sr = System.IO.File.OpenText(appconfigfile))
             {
                 string line;
